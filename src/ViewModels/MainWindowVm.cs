@@ -39,7 +39,7 @@ public partial class MainWindowVm : ViewModelBase, IDisposable
             ex.Message, 
             ButtonEnum.Ok, 
             Icon.Error, 
-            WindowStartupLocation.CenterScreen);
+            windowStartupLocation: WindowStartupLocation.CenterScreen);
         
         if (Avalonia.Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime
                 lifetime) return;
@@ -151,7 +151,7 @@ public partial class MainWindowVm : ViewModelBase, IDisposable
                 "Обновление выполнено", 
                 ButtonEnum.Ok, 
                 Icon.None, 
-                WindowStartupLocation.CenterScreen);
+                windowStartupLocation: WindowStartupLocation.CenterScreen);
 
             box.ShowAsync();
         }

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace EdTax.Views;
+
+public partial class MainWindow : Window
+{
+    public MainWindow() => InitializeComponent();
+}
