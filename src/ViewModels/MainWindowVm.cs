@@ -116,12 +116,12 @@ public partial class MainWindowVm : ViewModelBase, IDisposable
                     {
                         // The ?Name? markers are ODBC positional parameters filled by Dapper from
                         // the matching properties of the anonymous object.
-                        var sql1 = "update ARTIKEL set VATCode = ?VatCode?, nds = ?NDS?  where GROUPID=?Id?; commit work;";
-                        var sql2 = "update ACCOUNTCONTENT set VATCode = ?VatCode?, nds = ?NDS?  where INVOICENUMBER = 0 and DateOfUsing >= '2025-01-01' and OPERATIONID = any(select ID from ARTIKEL where GROUPID = ?Id?); commit work;";
+                        var articleSql = "update ARTIKEL set VATCode = ?VatCode?, nds = ?NDS?  where GROUPID=?Id?; commit work;";
+                        var accountContentSql = "update ACCOUNTCONTENT set VATCode = ?VatCode?, nds = ?NDS?  where INVOICENUMBER = 0 and DateOfUsing >= '2025-01-01' and OPERATIONID = any(select ID from ARTIKEL where GROUPID = ?Id?); commit work;";
                         var ndsParameters = new { group.NdsType.VatCode, group.NdsType.NDS, group.Id };
                         
-                        _dbConnection.Query(sql1, ndsParameters);
-                        _dbConnection.Query(sql2, ndsParameters);
+                        _dbConnection.Query(articleSql, ndsParameters);
+                        _dbConnection.Query(accountContentSql, ndsParameters);
                     }
 
                     // Tax system changes touch only articles, never the open lines.
