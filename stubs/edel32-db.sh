@@ -4,8 +4,10 @@ set -e
 cd "$(dirname "$0")"
 dpkg -s postgresql odbc-postgresql unixodbc >/dev/null 2>&1 ||
     { apt-get update && apt-get install -y postgresql odbc-postgresql unixodbc; }
-pg_lsclusters -h | while read -r version cluster _ status _; do
-    [ "$status" = online ] || pg_ctlcluster "$version" "$cluster" start
+# A lock left by a server that did not stop names a PID that another process may hold now.
+pg_lsclusters -h | while read -r version cluster port status _; do
+    [ "$status" = online ] ||
+        { rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"; pg_ctlcluster "$version" "$cluster" start; }
 done
 as_postgres() { runuser -u postgres -- psql -qtA -c "$1"; }
 [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'edel32'")" = 1 ] ||
